@@ -9,7 +9,7 @@ public class Container : MonoBehaviour
     public string m_name = "Container";
     public int m_width = 4;
     public int m_height = 2;
-    public PrivacySetting m_privacy = PrivacySetting.Public;
+    public PrivacySetting m_privacy = PrivacySetting.Private;
     public bool m_checkGuardStone;
     Inventory m_inventory;
 

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BepInEx.Configuration;
+using ScoutingBeacons;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ScoutingBeacons.Tests
+{
+    // Starts the game the way GameHost does, with the plug-in and the other mods' stand-ins, and
+    // puts back every setting a test changes.
+    public abstract class Game : IDisposable
+    {
+        public static readonly Vector3 Home = new Vector3(4f, 0f, 4f);
+        public static readonly Vector3 Islet = new Vector3(3000f, 0f, 0f);
+        private readonly List<Action> m_restore = new List<Action>();
+        protected readonly Player Player;
+
+        protected Game()
+        {
+            GameHost.Start(typeof(Plugin), typeof(AzuAutoStore.AzuAutoStorePlugin), typeof(AzuCraftyBoxes.AzuCraftyBoxesPlugin),
+                typeof(OttoFuel.OttoFuelPlugin), typeof(ServersideQoL.ServersideQoLPlugin), typeof(ChestButler.ChestButlerPlugin));
+            ZNet.m_isServer = true;
+            Player = GameHost.StartWorld(42, new WorldGenerator.Island(Vector2.zero, 700f, Heightmap.Biome.BlackForest),
+                new WorldGenerator.Island(new Vector2(Islet.x, Islet.z), 150f, Heightmap.Biome.Meadows));
+        }
+
+        protected void Set<T>(ConfigEntry<T> entry, T value)
+        {
+            T old = entry.Value;
+            m_restore.Add(() => entry.Value = old);
+            entry.Value = value;
+        }
+
+        public void Dispose()
+        {
+            m_restore.Reverse();
+            m_restore.ForEach(a => a());
+            ZNet.m_isServer = true;
+        }
+
+        protected void Give(string item, int amount) =>
+            Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item), amount);
+
+        protected Beacon Build(Vector3 at, string piece = "sb_beacon_bronze")
+        {
+            foreach (Requirement req in BeaconTiers.ForPiece(piece).Cost) Give(req.Item, req.Amount);
+            Assert.True(Player.PlacePiece(ZNetScene.instance.GetPrefab(piece).GetComponent<Piece>(), at, Quaternion.identity));
+            return Beacon.Instances.Last();
+        }
+
+        protected static void Put(Beacon beacon, string item, int amount) =>
+            beacon.Container.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item), amount);
+
+        protected static void Run(int seconds)
+        {
+            for (int i = 0; i < seconds; i++) Engine.Step(1f);
+        }
+
+        // what the game prints to standard output while the action runs
+        protected static string Output(Action action)
+        {
+            TextWriter old = System.Console.Out;
+            StringWriter capture = new StringWriter();
+            System.Console.SetOut(capture);
+            try { action(); }
+            finally { System.Console.SetOut(old); }
+            return capture.ToString();
+        }
+    }
+}
