@@ -56,6 +56,16 @@ namespace ScoutingBeacons.Tests
         protected static void Put(Beacon beacon, string item, int amount) =>
             beacon.Container.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item), amount);
 
+        protected void Open(Beacon beacon)
+        {
+            Assert.True(beacon.Container.Interact(Player, false, false));
+            Engine.Step(0.1f);
+        }
+
+        protected static void Click(string label) =>
+            InventoryGui.instance.m_container.GetComponentsInChildren<UnityEngine.UI.Button>(true)
+                .First(b => b.GetComponentInChildren<TMPro.TMP_Text>(true).text == label).onClick.Invoke();
+
         protected static void Run(int seconds)
         {
             for (int i = 0; i < seconds; i++) Engine.Step(1f);
