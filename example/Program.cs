@@ -47,7 +47,15 @@ public static class Program
         Engine.Step(0.3f);
         Say("Panel:\n" + Readout());
         Minimap map = Minimap.instance;
-        Say($"Map explored: {100f * map.m_explored.Count(e => e) / map.m_explored.Length:0.00}% of the world");
+        int island = 0, explored = 0;
+        for (float x = -700f; x <= 700f; x += map.m_pixelSize)
+            for (float z = -700f; z <= 700f; z += map.m_pixelSize)
+            {
+                if (x * x + z * z > 700f * 700f) continue;
+                island++;
+                if (map.IsExplored(new Vector3(x, 0f, z))) explored++;
+            }
+        Say($"Map explored: {100f * explored / island:0.0}% of the island");
         foreach (Minimap.PinData pin in map.m_pins)
             Say($"Pin: {pin.m_name} at ({pin.m_pos.x:0}, {pin.m_pos.z:0})");
         InventoryGui.instance.CloseContainer();

@@ -25,7 +25,12 @@ namespace ScoutingBeacons.Tests
             GameHost.Start(typeof(Plugin), typeof(AzuAutoStore.AzuAutoStorePlugin), typeof(AzuCraftyBoxes.AzuCraftyBoxesPlugin),
                 typeof(OttoFuel.OttoFuelPlugin), typeof(ServersideQoL.ServersideQoLPlugin), typeof(ChestButler.ChestButlerPlugin));
             ZNet.m_isServer = true;
-            Player = GameHost.StartWorld(42, new WorldGenerator.Island(Vector2.zero, 700f, Heightmap.Biome.BlackForest),
+            Player = NewWorld();
+        }
+
+        protected static Player NewWorld()
+        {
+            return GameHost.StartWorld(42, new WorldGenerator.Island(Vector2.zero, 700f, Heightmap.Biome.BlackForest),
                 new WorldGenerator.Island(new Vector2(Islet.x, Islet.z), 150f, Heightmap.Biome.Meadows));
         }
 
@@ -65,6 +70,21 @@ namespace ScoutingBeacons.Tests
         protected static void Click(string label) =>
             InventoryGui.instance.m_container.GetComponentsInChildren<UnityEngine.UI.Button>(true)
                 .First(b => b.GetComponentInChildren<TMPro.TMP_Text>(true).text == label).onClick.Invoke();
+
+        // a beacon fed with 100 fuel that has scouted for the given time
+        protected Beacon Scouted(Vector3 at, int seconds, string piece = "sb_beacon_bronze")
+        {
+            Beacon beacon = Build(at, piece);
+            Put(beacon, "SurtlingCore", 10);
+            beacon.Feed(false);
+            Run(seconds);
+            return beacon;
+        }
+
+        protected static void Location(string name, float x, float z, bool placed = true) =>
+            Assert.True(ZoneSystem.instance.RegisterLocation(new ZoneSystem.ZoneLocation { m_prefabName = name }, new Vector3(x, 0f, z), placed));
+
+        protected static string[] Pins() => Minimap.instance.m_pins.Select(p => p.m_name).OrderBy(n => n).ToArray();
 
         protected static void Run(int seconds)
         {
