@@ -86,6 +86,14 @@ namespace ScoutingBeacons.Tests
 
         protected static string[] Pins() => Minimap.instance.m_pins.Select(p => p.m_name).OrderBy(n => n).ToArray();
 
+        // the panel's text as a player reads it, once it has refreshed
+        protected static string Readout()
+        {
+            Engine.Step(0.3f);
+            string text = InventoryGui.instance.m_container.Find("ScoutingBeacons_Panel").GetComponentInChildren<TMPro.TMP_Text>(true).text;
+            return System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>", "");
+        }
+
         protected static void Run(int seconds)
         {
             for (int i = 0; i < seconds; i++) Engine.Step(1f);

@@ -29,7 +29,8 @@ public class InventoryGui : MonoBehaviour
     {
         instance = this;
         ((RectTransform)transform).sizeDelta = new Vector2(1920f, 1080f);
-        m_container = Rect("Container", transform, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(570f, 300f));
+        // the window hangs from its top edge, so it grows downward
+        m_container = Rect("Container", transform, new Vector2(0.5f, 1f), new Vector2(0f, -100f), new Vector2(570f, 300f));
         m_container.gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0.8f);
         RectTransform title = Rect("container_name", m_container, new Vector2(0.5f, 1f), new Vector2(0f, -10f), new Vector2(530f, 30f));
         m_containerName = title.gameObject.AddComponent<TextMeshProUGUI>();
