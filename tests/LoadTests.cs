@@ -32,7 +32,7 @@ namespace ScoutingBeacons.Tests
                 Assert.NotSame(vanilla, tinted);
                 Assert.Equal(vanilla.color * tier.Tint, tinted.color);
                 Piece piece = prefab.GetComponent<Piece>();
-                Assert.Equal(Settings.MobsTargetBeacon.Value, piece.m_primaryTarget);
+                Assert.Equal((Settings.MobsTargetBeacon.Value, Settings.MobsTargetBeacon.Value), (piece.m_primaryTarget, piece.m_randomTarget));
                 Assert.Equal(tier.Cost.Select(r => (r.Item, r.Amount)), piece.m_resources.Select(r => (r.m_resItem.name, r.m_amount)));
             }
             Assert.Equal(Color.white, vanilla.color);

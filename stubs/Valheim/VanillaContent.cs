@@ -34,6 +34,7 @@ internal static class VanillaContent
         Piece workbench = MakePiece("piece_workbench", "$piece_workbench", "Workbench", Piece.PieceCategory.Crafting, "Wood", 10);
         workbench.gameObject.AddComponent<CraftingStation>().m_name = "$piece_workbench";
         Piece incinerator = MakePiece("incinerator", "$piece_incinerator", "Obliterator", Piece.PieceCategory.Misc, "Stone", 5, "SurtlingCore", 1);
+        incinerator.m_primaryTarget = incinerator.m_randomTarget = true;
         Container container = incinerator.gameObject.AddComponent<Container>();
         container.m_name = "$piece_incinerator";
         container.m_width = container.m_height = 1;
