@@ -5,7 +5,6 @@ namespace Jotunn
 {
     public static class Logger
     {
-        public static void LogDebug(object data) => System.Console.WriteLine("[Debug] " + data);
         public static void LogInfo(object data) => System.Console.WriteLine("[Info] " + data);
         public static void LogWarning(object data) => System.Console.WriteLine("[Warning] " + data);
         public static void LogError(object data) => System.Console.WriteLine("[Error] " + data);

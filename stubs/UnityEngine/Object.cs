@@ -19,7 +19,6 @@ namespace UnityEngine
         internal bool m_Destroyed;
 
         public virtual string name { get => m_name; set => m_name = value; }
-        public int GetInstanceID() => m_id;
         public static implicit operator bool(Object o) => !(o is null) && !o.m_Destroyed;
         public static bool operator ==(Object a, Object b) => a ? ReferenceEquals(a, b) : !b;
         public static bool operator !=(Object a, Object b) => !(a == b);

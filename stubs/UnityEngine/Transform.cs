@@ -24,8 +24,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
         public Transform parent { get => m_Parent; set => SetParent(value); }
         public Transform root => m_Parent is null ? this : m_Parent.root;
-        public int childCount => m_Children.Count;
-        public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
         public bool IsChildOf(Transform parent) => this == parent || !(m_Parent is null) && m_Parent.IsChildOf(parent);
         public Vector3 TransformPoint(Vector3 position) => this.position + position;

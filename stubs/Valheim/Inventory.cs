@@ -13,8 +13,6 @@ public class Inventory
         m_height = h;
     }
 
-    public int GetWidth() => m_width;
-    public int GetHeight() => m_height;
     public int NrOfItems() => m_inventory.Count;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);

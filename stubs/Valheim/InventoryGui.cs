@@ -106,5 +106,4 @@ public class InventoryGui : MonoBehaviour
 
     public bool IsContainerOpen() => m_currentContainer != null;
 
-    public void Hide() => CloseContainer();
 }

@@ -17,7 +17,6 @@ public class Piece : MonoBehaviour
         public bool m_recover = true;
     }
 
-    public Sprite m_icon;
     public string m_name = "";
     public string m_description = "";
     public PieceCategory m_category;
@@ -29,8 +28,6 @@ public class Piece : MonoBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetCreator(long uid) => m_creator = uid;
-
-    public long GetCreator() => m_creator;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void DropResources()

@@ -17,9 +17,7 @@ public class ZDO
     }
 
     public Vector3 GetPosition() => m_position;
-    public void SetPosition(Vector3 pos) => m_position = pos;
     public int GetPrefab() => m_prefab;
-    public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
     public bool IsOwner() => m_owner == ZDOMan.GetSessionID();
 
@@ -28,14 +26,12 @@ public class ZDO
     public int GetInt(string name, int defaultValue = 0) => Get(name, defaultValue);
     public long GetLong(string name, long defaultValue = 0L) => Get(name, defaultValue);
     public bool GetBool(string name, bool defaultValue = false) => Get(name, defaultValue);
-    public string GetString(string name, string defaultValue = "") => Get(name, defaultValue);
     public byte[] GetByteArray(string name, byte[] defaultValue = null) => Get(name, defaultValue);
 
     public void Set(string name, float value) => m_values[name] = value;
     public void Set(string name, int value) => m_values[name] = value;
     public void Set(string name, long value) => m_values[name] = value;
     public void Set(string name, bool value) => m_values[name] = value;
-    public void Set(string name, string value) => m_values[name] = value;
     public void Set(string name, byte[] bytes) => m_values[name] = bytes;
 }
 
