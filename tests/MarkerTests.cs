@@ -38,8 +38,9 @@ namespace ScoutingBeacons.Tests
         {
             foreach (float x in new[] { 60f, 70f, 110f })
                 ZDOMan.instance.CreateNewZDO(new Vector3(x, 0f, 0f), "rock4_copper".GetStableHashCode());
-            Location("Crypt2", -100f, 0f);
-            Location("Crypt3", -100f, 64f);
+            Location("Crypt2", -100f, 30f);
+            Location("Crypt3", -100f, 34f);
+            Location("Crypt4", -90f, 30f);
             Set(Settings.PredictOres, false);
             Open(Scouted(Home, 300, "sb_beacon_silver"));
             Assert.Equal(new[] { "Burial chambers", "Burial chambers", "Copper", "Copper" }, Pins());
