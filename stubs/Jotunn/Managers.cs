@@ -73,8 +73,8 @@ namespace Jotunn.Managers
 
         public void AddConsoleCommand(ConsoleCommand cmd)
         {
-            global::Console.commands[cmd.Name] = new global::Console.ConsoleCommand(cmd.Name, cmd.Help,
-                args => cmd.Run(args.Skip(1).ToArray()), cmd.IsCheat);
+            // the game's command registers itself with the console
+            new global::Console.ConsoleCommand(cmd.Name, cmd.Help, args => cmd.Run(args.Skip(1).ToArray()), cmd.IsCheat);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace UnityEngine
         static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {
             var copy = new GameObject(source.name, (Transform)Activator.CreateInstance(source.transform.GetType(), true))
-                { m_ActiveSelf = source.m_ActiveSelf, layer = source.layer };
+                { m_ActiveSelf = source.m_ActiveSelf };
             map[source] = copy;
             map[source.transform] = copy.transform;
             foreach (Component c in source.m_Components.Skip(1))
@@ -115,7 +115,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true, m_Persistent;
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
@@ -166,7 +165,6 @@ namespace UnityEngine
             return c;
         }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType);
         public T GetComponent<T>() => m_Components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -181,15 +179,6 @@ namespace UnityEngine
             if (!inactive && !activeInHierarchy) return;
             list.AddRange(m_Components.OfType<T>());
             foreach (Transform child in transform.m_Children) child.gameObject.Collect(list, inactive);
-        }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; !(t is null); t = t.m_Parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
         }
 
         internal void Kill()
@@ -217,7 +206,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
 
         internal void Kill()
         {
@@ -243,7 +231,6 @@ namespace UnityEngine
                 m_Awoken = true;
                 Engine.Call(this, "Awake");
             }
-            if (enabled && !m_Destroyed) Engine.Call(this, "OnEnable");
         }
     }
 
@@ -252,7 +239,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     // Stand-in only: the player loop and scene changes.
@@ -266,7 +252,6 @@ namespace UnityEngine
         {
             Time.deltaTime = Time.unscaledDeltaTime = seconds;
             Time.time += seconds;
-            Time.frameCount++;
             Compact();
             foreach (MonoBehaviour b in s_behaviours.ToArray())
             {

@@ -37,9 +37,7 @@ namespace UnityEngine
 
     public sealed class Texture2D : Object
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public int width { get; }
-        public int height { get; }
+        public Texture2D(int width, int height) { }
         public void Apply() { }
     }
 
@@ -62,7 +60,6 @@ namespace UnityEngine
             }
         }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])value.Clone(); }
-        public Material material { get => materials.Length > 0 ? m_Materials[0] : null; set => sharedMaterial = value; }
 
         // the first access gives this renderer its own copies, as Unity does
         public Material[] materials
@@ -95,7 +92,6 @@ namespace UnityEngine
 
         public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, value); }
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
     }
 
     public class ParticleSystem : Component

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { TopLeft, Top, TopRight, Left, Center, Right, MidlineLeft, Midline, MidlineRight, BottomLeft, Bottom, BottomRight }
+    public enum TextAlignmentOptions { TopLeft, Center }
 
     public class TMP_Text : MonoBehaviour
     {

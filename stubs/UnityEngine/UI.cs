@@ -24,7 +24,7 @@ namespace UnityEngine.UI
 {
     public class Image : MonoBehaviour
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite;
         public Type type;
         public Material material;

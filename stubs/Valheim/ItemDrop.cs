@@ -46,6 +46,4 @@ public class ObjectDB : MonoBehaviour
     public void Awake() => instance = this;
 
     public GameObject GetItemPrefab(string name) => m_items.Find(x => x && x.name == name);
-
-    public GameObject GetItemPrefab(int hash) => m_items.Find(x => x && x.name.GetStableHashCode() == hash);
 }

@@ -13,7 +13,6 @@ public class Minimap : MonoBehaviour
         public Vector3 m_pos;
         public bool m_save;
         public bool m_checked;
-        public long m_ownerID;
     }
 
     public static Minimap instance;
@@ -64,9 +63,9 @@ public class Minimap : MonoBehaviour
         return Inside(x, y) && m_explored[y * m_textureSize + x];
     }
 
-    public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked, long ownerID = 0)
+    public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked)
     {
-        PinData pin = new PinData { m_name = name, m_type = type, m_pos = pos, m_save = save, m_checked = isChecked, m_ownerID = ownerID };
+        PinData pin = new PinData { m_name = name, m_type = type, m_pos = pos, m_save = save, m_checked = isChecked };
         m_pins.Add(pin);
         return pin;
     }

@@ -67,12 +67,7 @@ internal static class VanillaContent
         db.SetActive(true);
     }
 
-    static GameObject Prefab(string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(Holder.transform, false);
-        return go;
-    }
+    static GameObject Prefab(string name) => Child(Holder, name);
 
     static GameObject Child(GameObject parent, string name)
     {

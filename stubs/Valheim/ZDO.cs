@@ -96,7 +96,6 @@ public class ZNetScene : MonoBehaviour
     private void Awake() => instance = this;
 
     public GameObject GetPrefab(string name) => m_prefabs.Find(p => p && p.name == name);
-    public GameObject GetPrefab(int hash) => m_prefabs.Find(p => p && p.name.GetStableHashCode() == hash);
 
     public void AddPrefab(GameObject prefab)
     {
