@@ -22,6 +22,7 @@ namespace ScoutingBeacons.Tests
         {
             InventoryGui gui = InventoryGui.instance;
             string before = Layout();
+            float width = gui.m_container.sizeDelta.x;
             Beacon beacon = Build(Home);
             Open(beacon);
             Transform panel = gui.m_container.Find("ScoutingBeacons_Panel");
@@ -35,7 +36,7 @@ namespace ScoutingBeacons.Tests
             Assert.Equal(buttons[0].transform.position.x, buttons[1].transform.position.x);
             Assert.Equal(buttons[0].transform.position.y, buttons[2].transform.position.y);
             Assert.Equal(buttons[1].transform.position.y, buttons[3].transform.position.y);
-            Assert.True(gui.m_container.sizeDelta.x > float.Parse(before.Substring(1, before.IndexOf(',') - 1)));
+            Assert.True(gui.m_container.sizeDelta.x > width);
             Assert.Equal(gui.m_container.TransformPoint(gui.m_container.rect.center).x,
                 gui.m_containerName.rectTransform.TransformPoint(gui.m_containerName.rectTransform.rect.center).x, 3);
             RectTransform grid = gui.m_containerGrid.m_gridRoot;
