@@ -187,7 +187,8 @@ namespace ScoutingBeacons
             {
                 return;
             }
-            double elapsed = now - (double)last;
+            // Whole seconds on both sides: the fraction the stamp drops is counted on a later tick.
+            double elapsed = (long)now - last;
             if (elapsed <= 0.0)
             {
                 return;

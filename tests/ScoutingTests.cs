@@ -53,6 +53,12 @@ namespace ScoutingBeacons.Tests
             zdo.SetOwner(ZDOMan.GetSessionID());
             Run(2);
             Assert.Equal(3, beacon.Ring); // rings 2 and 3 take 250 s
+
+            // a fraction of a second in network time is counted once, not again on every tick
+            float progress = beacon.Progress;
+            Engine.Step(0.5f);
+            Run(10);
+            Assert.Equal(progress + 10 * 500f, beacon.Progress);
         }
 
         [Fact]
