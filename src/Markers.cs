@@ -339,8 +339,10 @@ namespace ScoutingBeacons
         private static void Remember(string label, Vector3 pos)
         {
             LoadGiven();
-            s_given.Add(new KeyValuePair<string, Vector3>(label,
-                new Vector3(Mathf.Round(pos.x), 0f, Mathf.Round(pos.z))));
+            // A pin found or given again on a later reply is remembered once.
+            Vector3 at = new Vector3(Mathf.Round(pos.x), 0f, Mathf.Round(pos.z));
+            if (s_given.Exists(g => g.Key == label && g.Value == at)) return;
+            s_given.Add(new KeyValuePair<string, Vector3>(label, at));
         }
 
         private static void SaveGiven()

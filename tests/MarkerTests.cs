@@ -62,6 +62,9 @@ namespace ScoutingBeacons.Tests
             Set(Settings.KeepDeletedPins, false);
             Open(beacon);
             Assert.Equal(new[] { "Burial chambers" }, Pins());
+            InventoryGui.instance.CloseContainer();
+            Open(beacon);
+            Assert.Equal("Burial chambers|100|60", Player.m_customData.Values.Single());
         }
 
         [Fact]
