@@ -58,7 +58,8 @@ public class OreCheckCommand : ConsoleCommand
             // position between calls.
             while (!ZDOMan.instance.GetAllZDOsWithPrefabIterative(kv.Key, list, ref act)) { }
             foreach (ZDO zdo in list)
-                if (Utils.DistanceXZ(zdo.GetPosition(), player.transform.position) <= radius)
+                // By its zone's centre, as the predictions are, so a counted zone keeps all its deposits.
+                if (Utils.DistanceXZ(ZoneSystem.GetZonePos(ZoneSystem.GetZone(zdo.GetPosition())), player.transform.position) <= radius)
                     real.Add(new KeyValuePair<string, Vector3>(kv.Value, zdo.GetPosition()));
         }
 

@@ -26,6 +26,9 @@ namespace ScoutingBeacons.Tests
             Assert.Contains($"Predicted spots with a real deposit within 3 m: 1/{predicted.Count}. Real deposits predicted: 1/2.", report);
             Assert.Contains($"  Copper: real 2, predicted {predicted.Count}, matched 1", report);
             Assert.Contains("Ore-like vegetation in this game: MineRock_Obsidian, MineRock_Tin, rock4_copper, silvervein", report);
+            // a counted zone counts all its deposits, as it counts all its predictions
+            Assert.Contains($"1 generated zones within 10 m: 2 real deposits, {predicted.Count} predicted.",
+                Output(() => Console.instance.TryRunCommand("sb_orecheck 10")));
             Assert.Contains("generated zones within 300 m", Output(() => Console.instance.TryRunCommand("sb_orecheck far")));
         }
 
