@@ -340,7 +340,7 @@ public static class OrePredictor
         public float OceanDepth(Vector3 p)
         {
             float a = Mathf.Clamp01((p.x - m_minX) / ZoneSize), b = Mathf.Clamp01((p.z - m_minZ) / ZoneSize);
-            return Mathf.Lerp(Mathf.Lerp(m_depth[3], m_depth[2], a), Mathf.Lerp(m_depth[0], m_depth[1], a), b);
+            return Mathf.Lerp(Mathf.Lerp(m_depth[0], m_depth[1], a), Mathf.Lerp(m_depth[3], m_depth[2], a), b);
         }
 
         /// WorldGenerator.GetBiomeWeights, for one spot, collapsed to the strongest biome

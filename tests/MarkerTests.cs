@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -113,6 +114,22 @@ namespace ScoutingBeacons.Tests
                 Assert.Equal("Copper", pin.m_name);
                 Assert.False(ZoneSystem.instance.IsZoneGenerated(ZoneSystem.GetZone(pin.m_pos)));
             });
+        }
+
+        [Fact]
+        public void OreWithAnOceanDepthIsPredictedOnlyWhereTheZoneHasThatDepth()
+        {
+            // the zone's south corners are on the island, its north ones are 6 m under water
+            ZoneSystem.instance.m_vegetation.Clear();
+            ZoneSystem.instance.m_vegetation.Add(new ZoneSystem.ZoneVegetation
+            {
+                m_prefab = ZNetScene.instance.GetPrefab("MineRock_Tin"), m_biome = Heightmap.Biome.BlackForest | Heightmap.Biome.Ocean,
+                m_min = 10f, m_max = 10f, m_forcePlacement = true, m_minOceanDepth = 0f, m_maxOceanDepth = 1f,
+            });
+            var predicted = new List<KeyValuePair<string, Vector3>>();
+            OrePredictor.Predict(new Vector2s(0, 11), Settings.OreMarkers, predicted);
+            Assert.NotEmpty(predicted);
+            Assert.All(predicted, p => Assert.True(p.Value.z < 704f - 16f));
         }
 
         [Fact]
