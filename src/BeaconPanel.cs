@@ -428,6 +428,8 @@ public class BeaconPanel : MonoBehaviour
     {
         bool show = beacon && beacon.Tier != null;
 
+        // Another beacon, or one opened again, is described at once rather than after the leftover wait.
+        if (m_beacon != beacon) m_timer = 0f;
         m_beacon = show ? beacon : null;
         // SetActive is called only when visibility actually changes.
         if (gameObject.activeSelf != show)
