@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace ScoutingBeacons
@@ -139,6 +140,8 @@ namespace ScoutingBeacons
                     }
                 }
 
+                // Cells the stale ones reached can belong to this ring or a nearer one: build it again.
+                if (m_pending.Count > 0 && m_pending.Keys.First() <= next) continue;
                 m_builtTo = next;
             }
         }
