@@ -9,7 +9,7 @@ using TextAlign = TMPro.TextAlignmentOptions;
 namespace ScoutingBeacons;
 
 /// <summary>
-/// IN-GAME FEEDBACK construction: progress readout plus buttons on the beacon's inventory screen.
+/// Progress readout plus buttons on the beacon's inventory screen.
 ///
 /// The readout box hangs beside the window. The window's own "take all" and "stack all" buttons
 /// move to a left column and the two added fuel buttons to a right column, with the container's
@@ -304,7 +304,7 @@ public class BeaconPanel : MonoBehaviour
         // the top of the slot grid, measured in window coordinates, so it is right whatever the
         // grid's own anchors are
         RectTransform gridRoot = m_gui.m_containerGrid.m_gridRoot ? m_gui.m_containerGrid.m_gridRoot : slots;
-        float gridExtent = window.InverseTransformPoint(
+        float gridTop = window.InverseTransformPoint(
             gridRoot.TransformPoint(new Vector3(0f, gridRoot.rect.yMax, 0f))).y;
 
         float buttonWidth = m_takeAll.Size.x;
@@ -324,22 +324,22 @@ public class BeaconPanel : MonoBehaviour
 
         // the window grows downward so the slots sit SlotsGap below the lower button row
         float slotsTop = buttonHang.y - rowOffset - buttonHeight / 2f - SlotsGap;
-        float extra = gridExtent - slotsTop;
+        float extra = gridTop - slotsTop;
         window.sizeDelta = new Vector2(Mathf.Max(m_windowSize.x, width), m_windowSize.y + extra);
         slots.anchoredPosition = m_gridPosition - new Vector2(0f, extra);
 
         // left column: the window's own buttons; right column: the added ones
         Rect box = window.rect;
         float leftX = box.xMin + MarginX;
-        float columnX = box.xMax - MarginX - buttonWidth;
+        float rightX = box.xMax - MarginX - buttonWidth;
         Place(takeAll, buttonWidth, leftX, buttonHang.y);
         Place(stackAll, buttonWidth, leftX, buttonHang.y - rowOffset);
-        Place((RectTransform)m_addFuelButton.transform, buttonWidth, columnX, buttonHang.y);
-        Place((RectTransform)m_feedButton.transform, buttonWidth, columnX, buttonHang.y - rowOffset);
+        Place((RectTransform)m_addFuelButton.transform, buttonWidth, rightX, buttonHang.y);
+        Place((RectTransform)m_feedButton.transform, buttonWidth, rightX, buttonHang.y - rowOffset);
         // The title box fills the gap between the columns, less TitleGap on each side, and is as
         // tall as both rows together.
         title.sizeDelta = new Vector2(
-            columnX - (leftX + buttonWidth) - 2f * TitleGap,
+            rightX - (leftX + buttonWidth) - 2f * TitleGap,
             buttonHeight * 2f + ButtonGap);
 
         Vector3 titleHang = title.TransformPoint(title.rect.center);
@@ -458,9 +458,9 @@ public class BeaconPanel : MonoBehaviour
 
         if (m_feedButton)
         {
-            float unusable = beacon.PendingFuel(out _);
+            float pending = beacon.PendingFuel(out _);
             // Feeding is offered only while PendingFuel reports fuel that has not been fed yet.
-            m_feedButton.interactable = unusable > 0f;
+            m_feedButton.interactable = pending > 0f;
         }
     }
 
@@ -482,10 +482,10 @@ public class BeaconPanel : MonoBehaviour
         float baseWidth = b.Land.Width;
         int limitRing = t.LimitRing;
 
-        float unusable = b.PendingFuel(out List<string> unusableNames);
+        float pending = b.PendingFuel(out List<string> nonFuel);
         // near is what the stored fuel alone reaches; far also counts the fuel still pending.
         Beacon.Forecast near = b.Predict(b.Fuel);
-        Beacon.Forecast far = b.Predict(b.Fuel + unusable);
+        Beacon.Forecast far = b.Predict(b.Fuel + pending);
         // the beacon's tier in the set (1, 2, 3), never the file's name
         int tierNumber = BeaconTiers.All.IndexOf(t) + 1;
 
@@ -498,8 +498,8 @@ public class BeaconPanel : MonoBehaviour
         builder.AppendLine($"<color={Grey}>Map beacon tier {tierNumber}  ·  optimal range {t.LimitKm2.Value:0.##} km²  ·  fuel ratio {t.Efficiency.Value:0.##}</color>");
         builder.AppendLine();
 
-        builder.AppendLine(unusable > 0f
-            ? $"Available Fuel:  <b>{b.Fuel:0.#}</b>  (+{unusable:0.#})"
+        builder.AppendLine(pending > 0f
+            ? $"Available Fuel:  <b>{b.Fuel:0.#}</b>  (+{pending:0.#})"
             : $"Available Fuel:  <b>{b.Fuel:0.#}</b>");
 
         // Crossing the limit is checked first. Then the stored fuel is checked on its own, and
@@ -512,19 +512,19 @@ public class BeaconPanel : MonoBehaviour
         }
         else if (remaining <= 0f)
         {
-            builder.AppendLine("Remaining fuel for optimal range:  " + $"<color={Amber}>Range will be exceeded by {-remaining:0} stored fuel</color>");
+            builder.AppendLine($"Remaining fuel for optimal range:  <color={Amber}>Range will be exceeded by {-remaining:0} stored fuel</color>");
         }
-        else if (unusable <= 0f)
+        else if (pending <= 0f)
         {
-            builder.AppendLine("Remaining fuel for optimal range:  " + $"<b>{remaining:0}</b>");
+            builder.AppendLine($"Remaining fuel for optimal range:  <b>{remaining:0}</b>");
         }
-        else if (unusable < remaining)
+        else if (pending < remaining)
         {
-            builder.AppendLine("Remaining fuel for optimal range:  " + $"<b>{remaining - unusable:0}</b>  ({unusable:0} fuel present in inventory)");
+            builder.AppendLine($"Remaining fuel for optimal range:  <b>{remaining - pending:0}</b>  ({pending:0} fuel present in inventory)");
         }
         else
         {
-            builder.AppendLine("Remaining fuel for optimal range:  " + $"<color={Amber}>Range will be exceeded by {unusable - remaining:0} fuel in inventory</color>");
+            builder.AppendLine($"Remaining fuel for optimal range:  <color={Amber}>Range will be exceeded by {pending - remaining:0} fuel in inventory</color>");
         }
 
         if (near.Seconds > 0d)
@@ -540,7 +540,7 @@ public class BeaconPanel : MonoBehaviour
         if (b.Ring > limitRing)
         {
             // The multiplier is the next ring's cost divided by the limit ring's cost.
-            builder.AppendLine($"<color={Red}>Limit overreach: {b.Ring * baseWidth - limitMeters:0} m past {limitMeters:0} m, " + $"each ring costs {t.RingCost(b.Ring + 1) / t.RingCost(limitRing):0.#}× more</color>");
+            builder.AppendLine($"<color={Red}>Limit overreach: {b.Ring * baseWidth - limitMeters:0} m past {limitMeters:0} m, each ring costs {t.RingCost(b.Ring + 1) / t.RingCost(limitRing):0.#}× more</color>");
         }
         else if (far.Ring > limitRing)
         {
@@ -549,18 +549,18 @@ public class BeaconPanel : MonoBehaviour
 
         if (b.CoastReached)
         {
-            builder.AppendLine("<color=" + Red + ">Island fully explored: ocean on every side, no further exploration " + $"possible. More fuel won't help; {b.Fuel:0.#} fuel stays stored.</color>");
+            builder.AppendLine($"<color={Red}>Island fully explored: ocean on every side, no further exploration possible. More fuel won't help; {b.Fuel:0.#} fuel stays stored.</color>");
         }
         else if (far.Coast)
         {
-            builder.AppendLine("<color=" + Blue + ">This fuel explores the whole island (ocean on every side at " + $"{far.Ring * baseWidth:0} m); {far.Leftover:0.#} fuel will be left over.</color>");
+            builder.AppendLine($"<color={Blue}>This fuel explores the whole island (ocean on every side at {far.Ring * baseWidth:0} m); {far.Leftover:0.#} fuel will be left over.</color>");
         }
 
-        if (unusableNames.Count > 0)
+        if (nonFuel.Count > 0)
         {
             builder.AppendLine(Settings.ConvertOnClose.Value
-                ? "<color=" + Red + ">" + string.Join(", ", unusableNames) + " will be DROPPED (not fuel)</color>"
-                : "<color=" + Amber + ">" + string.Join(", ", unusableNames) + ": not fuel, stays in the beacon</color>");
+                ? "<color=" + Red + ">" + string.Join(", ", nonFuel) + " will be DROPPED (not fuel)</color>"
+                : "<color=" + Amber + ">" + string.Join(", ", nonFuel) + ": not fuel, stays in the beacon</color>");
         }
 
         return builder.ToString();
