@@ -95,7 +95,7 @@ namespace ScoutingBeacons
             get
             {
                 ZDO zdo = this.Zdo;
-                return (zdo != null) ? zdo.GetFloat("sb_fuel", 0f) : 0f;
+                return (zdo != null) ? zdo.GetFloat(FuelKey, 0f) : 0f;
             }
         }
         public int Ring
@@ -103,7 +103,7 @@ namespace ScoutingBeacons
             get
             {
                 ZDO zdo = this.Zdo;
-                return (zdo != null) ? zdo.GetInt("sb_ring", 0) : 0;
+                return (zdo != null) ? zdo.GetInt(RingKey, 0) : 0;
             }
         }
         public bool Paid
@@ -111,7 +111,7 @@ namespace ScoutingBeacons
             get
             {
                 ZDO zdo = this.Zdo;
-                return zdo != null && zdo.GetInt("sb_paid", 0) == 1;
+                return zdo != null && zdo.GetInt(PaidKey, 0) == 1;
             }
         }
         public float Progress
@@ -119,7 +119,7 @@ namespace ScoutingBeacons
             get
             {
                 ZDO zdo = this.Zdo;
-                return (zdo != null) ? zdo.GetFloat("sb_prog", 0f) : 0f;
+                return (zdo != null) ? zdo.GetFloat(ProgressKey, 0f) : 0f;
             }
         }
         public bool Active
@@ -127,7 +127,7 @@ namespace ScoutingBeacons
             get
             {
                 ZDO zdo = this.Zdo;
-                return zdo != null && zdo.GetInt("sb_active", 0) == 1;
+                return zdo != null && zdo.GetInt(ActiveKey, 0) == 1;
             }
         }
         public bool CoastReached
@@ -135,7 +135,7 @@ namespace ScoutingBeacons
             get
             {
                 ZDO zdo = this.Zdo;
-                return zdo != null && zdo.GetInt("sb_coast", 0) == 1;
+                return zdo != null && zdo.GetInt(CoastKey, 0) == 1;
             }
         }
 
@@ -161,7 +161,7 @@ namespace ScoutingBeacons
                 return;
             }
             this.m_timer += Time.deltaTime;
-            if (this.m_timer < 1f)
+            if (this.m_timer < TickSeconds)
             {
                 return;
             }
@@ -180,8 +180,8 @@ namespace ScoutingBeacons
             // Progress is driven by network time rather than frame time, so time spent unloaded or
             // with no owner is caught up on the next tick.
             double now = ZNet.instance.GetTimeSeconds();
-            long last = zdo.GetLong("sb_last", 0L);
-            zdo.Set("sb_last", (long)now);
+            long last = zdo.GetLong(LastKey, 0L);
+            zdo.Set(LastKey, (long)now);
             // The first tick only stamps the time. There is no earlier timestamp to measure from.
             if (last == 0L)
             {
@@ -224,7 +224,7 @@ namespace ScoutingBeacons
                 }
                 // Remaining area in square metres. For a known ring, RingCells is 0, so seconds is
                 // 0 and the ring is passed at once for free.
-                float remaining = (float)this.RingCells(next) * cellArea - progress;
+                float remaining = this.RingCells(next) * cellArea - progress;
                 double seconds = remaining / squareMetresPerSecond;
                 if (elapsed < seconds)
                 {
@@ -236,14 +236,14 @@ namespace ScoutingBeacons
                 progress = 0f;
                 paid = false;
             }
-            zdo.Set("sb_fuel", fuel);
-            zdo.Set("sb_ring", ring);
-            zdo.Set("sb_paid", paid ? 1 : 0);
-            zdo.Set("sb_prog", progress);
-            zdo.Set("sb_coast", coast ? 1 : 0);
+            zdo.Set(FuelKey, fuel);
+            zdo.Set(RingKey, ring);
+            zdo.Set(PaidKey, paid ? 1 : 0);
+            zdo.Set(ProgressKey, progress);
+            zdo.Set(CoastKey, coast ? 1 : 0);
             // Active means a ring is paid for and land remains. A beacon waiting for fuel, or one
             // at the coast, is inactive.
-            zdo.Set("sb_active", (paid && !coast) ? 1 : 0);
+            zdo.Set(ActiveKey, (paid && !coast) ? 1 : 0);
         }
 
         public bool IsKnown(int n)
@@ -332,7 +332,7 @@ namespace ScoutingBeacons
                     covered += cells;
                 }
             }
-            return (total != 0) ? ((float)covered / (float)total) : 1f;
+            return (total != 0) ? ((float)covered / total) : 1f;
         }
         public float FuelToFinishOptimal()
         {
@@ -395,19 +395,19 @@ namespace ScoutingBeacons
             }
             if (added > 0f)
             {
-                this.Zdo.Set("sb_fuel", this.Fuel + added);
+                this.Zdo.Set(FuelKey, this.Fuel + added);
                 // Starts the clock for a beacon that has never ticked, so its next tick can
                 // measure elapsed time.
-                if (this.Zdo.GetLong("sb_last", 0L) == 0L)
+                if (this.Zdo.GetLong(LastKey, 0L) == 0L)
                 {
-                    this.Zdo.Set("sb_last", (long)ZNet.instance.GetTimeSeconds());
+                    this.Zdo.Set(LastKey, (long)ZNet.instance.GetTimeSeconds());
                 }
                 // Forces a tick on the next Update instead of waiting up to a second.
-                this.m_timer = 1f;
+                this.m_timer = TickSeconds;
                 // The lit message shows once per beacon, the first time fuel is added.
-                if (this.Zdo.GetInt("sb_lit", 0) == 0)
+                if (this.Zdo.GetInt(LitKey, 0) == 0)
                 {
-                    this.Zdo.Set("sb_lit", 1);
+                    this.Zdo.Set(LitKey, 1);
                     this.JustLit = true;
                     Player.m_localPlayer?.Message(MessageHud.MessageType.Center, LitMessage, 0, null, false);
                 }
@@ -445,9 +445,9 @@ namespace ScoutingBeacons
         /// Assumes every affordable ring is scouted to the end, ignoring elapsed time. Only the
         /// first ring's time subtracts current progress. The loop is capped at 2000 rings.
         /// </summary>
-        public Beacon.Forecast Predict(float fuel)
+        public Forecast Predict(float fuel)
         {
-            Beacon.Forecast result = new Beacon.Forecast
+            Forecast result = new Forecast
             {
                 Ring = this.Ring
             };
@@ -474,7 +474,7 @@ namespace ScoutingBeacons
                     fuel -= cost;
                 }
                 int cells = this.RingCells(next);
-                result.Seconds += ((float)cells * cellArea - progress) / squareMetresPerSecond;
+                result.Seconds += (cells * cellArea - progress) / squareMetresPerSecond;
                 result.Cells += cells;
                 result.Ring = next;
                 progress = 0f;
@@ -504,14 +504,12 @@ namespace ScoutingBeacons
                 Vector3 centre = this.Land.CellCentre(cell);
                 for (float dx = -reach; dx <= reach; dx += step)
                 {
-                    float dz = -reach;
-                    while (dz <= reach)
+                    for (float dz = -reach; dz <= reach; dz += step)
                     {
                         minimap.WorldToPixel(centre + new Vector3(dx, 0f, dz), out int x, out int y);
                         // Packs x and y into one key for deduplication. y goes through uint so a
                         // negative value cannot sign-extend over x.
-                        pixels.Add((long)x << 32 | (long)((ulong)((uint)y)));
-                        dz += step;
+                        pixels.Add((long)x << 32 | (uint)y);
                     }
                 }
             }
@@ -538,17 +536,15 @@ namespace ScoutingBeacons
             // Past the limit means the next ring lies beyond the tier limit. Those wisps turn red
             // and pulse.
             bool pastLimit = active && this.Ring + 1 > this.Tier.LimitRing;
-            Color color = pastLimit ? Beacon.PastLimitColor : ((this.Tier != null) ? this.Tier.Glow : Color.white);
-            Color? wispColour = this.m_wispColour;
-            Color current = color;
+            Color color = pastLimit ? PastLimitColor : ((this.Tier != null) ? this.Tier.Glow : Color.white);
             // When the colour changes, every wisp is destroyed so the ones recreated below pick up
             // the new colour.
-            if (!(wispColour.GetValueOrDefault() == current & wispColour != null))
+            if (this.m_wispColour != color)
             {
-                this.m_wispColour = new Color?(color);
-                foreach (Transform transform in this.m_wisps)
+                this.m_wispColour = color;
+                foreach (Transform wisp in this.m_wisps)
                 {
-                    UnityEngine.Object.Destroy(transform.gameObject);
+                    UnityEngine.Object.Destroy(wisp.gameObject);
                 }
                 this.m_wisps.Clear();
             }
@@ -559,10 +555,10 @@ namespace ScoutingBeacons
             }
             while (this.m_wisps.Count < count)
             {
-                GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Plugin.WispTemplate, base.transform);
-                Beacon.Recolour(gameObject, color);
-                gameObject.SetActive(true);
-                this.m_wisps.Add(gameObject.transform);
+                GameObject wisp = UnityEngine.Object.Instantiate(Plugin.WispTemplate, base.transform);
+                Recolour(wisp, color);
+                wisp.SetActive(true);
+                this.m_wisps.Add(wisp.transform);
             }
             // The pulse swings between 0.4 and 1.1 and scales wisp size, light intensity and beam
             // width together.
@@ -576,7 +572,7 @@ namespace ScoutingBeacons
                 }
                 // Wisps are spaced evenly around a 1.4 m circle, 2.2 m up, each bobbing 0.25 m out
                 // of phase.
-                float angle = Time.time * 0.8f + (float)i * 3.1415927f * 2f / (float)this.m_wisps.Count;
+                float angle = Time.time * 0.8f + i * Mathf.PI * 2f / this.m_wisps.Count;
                 this.m_wisps[i].position = base.transform.position + new Vector3(Mathf.Cos(angle) * 1.4f, 2.2f + Mathf.Sin(Time.time * 1.7f + (float)i) * 0.25f, Mathf.Sin(angle) * 1.4f);
             }
             this.UpdateBeam(active && Settings.ShowBeam.Value, color, pulse);
@@ -601,9 +597,9 @@ namespace ScoutingBeacons
                 {
                     return;
                 }
-                GameObject gameObject = new GameObject("sb_beam");
-                gameObject.transform.SetParent(base.transform, false);
-                this.m_beam = gameObject.AddComponent<LineRenderer>();
+                GameObject beam = new GameObject("sb_beam");
+                beam.transform.SetParent(base.transform, false);
+                this.m_beam = beam.AddComponent<LineRenderer>();
                 this.m_beam.sharedMaterial = beamMaterial;
                 this.m_beam.useWorldSpace = true;
                 this.m_beam.positionCount = 2;
@@ -661,10 +657,10 @@ namespace ScoutingBeacons
 
         public string GetHoverText(string vanilla)
         {
-            string arg = this.CoastReached ? "Coast reached" : (this.Active ? "Scouting" : "Needs fuel");
+            string status = this.CoastReached ? "Coast reached" : (this.Active ? "Scouting" : "Needs fuel");
             // Appends one status line to the game's own hover text. Coast takes precedence over
             // active.
-            return vanilla + string.Format("\n<size=80%>{0}  |  ring {1}  |  fuel {2:0.#}</size>", arg, this.Ring, this.Fuel);
+            return vanilla + string.Format("\n<size=80%>{0}  |  ring {1}  |  fuel {2:0.#}</size>", status, this.Ring, this.Fuel);
         }
     }
 }
