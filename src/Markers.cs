@@ -127,19 +127,19 @@ namespace ScoutingBeacons
         private static void FindLocations(Vector3 centre, float radius,
             List<KeyValuePair<string, Vector3>> found)
         {
-            ZoneSystem zone = ZoneSystem.instance;
-            if (!zone) return;
+            ZoneSystem zones = ZoneSystem.instance;
+            if (!zones) return;
 
             // A trader with a placed instance is marked there only; otherwise each of
             // its candidate instances is marked as possible.
             HashSet<Settings.Trader> seen = new HashSet<Settings.Trader>();
-            foreach (var instance in zone.m_locationInstances.Values)
+            foreach (var instance in zones.m_locationInstances.Values)
             {
                 Settings.Trader trader = Settings.TraderFor(Name(instance));
                 if (trader != null && instance.m_placed) seen.Add(trader);
             }
 
-            foreach (var instance in zone.m_locationInstances.Values)
+            foreach (var instance in zones.m_locationInstances.Values)
             {
                 if (!Near(instance.m_position, centre, radius)) continue;
                 string name = Name(instance);
@@ -181,10 +181,10 @@ namespace ScoutingBeacons
         private static void FindOreLocations(Vector3 centre, float radius,
             List<KeyValuePair<string, Vector3>> found)
         {
-            ZoneSystem zone = ZoneSystem.instance;
-            if (!zone) return;
+            ZoneSystem zones = ZoneSystem.instance;
+            if (!zones) return;
 
-            foreach (var instance in zone.m_locationInstances.Values)
+            foreach (var instance in zones.m_locationInstances.Values)
             {
                 if (!Near(instance.m_position, centre, radius)) continue;
                 string label = Settings.OreLocationLabel(Name(instance));
@@ -220,8 +220,8 @@ namespace ScoutingBeacons
         // zones that aren't, the ore is predicted instead.
         private static void PredictOres(Vector3 centre, float radius, List<KeyValuePair<string, Vector3>> found)
         {
-            ZoneSystem zone = ZoneSystem.instance;
-            if (!zone) return;
+            ZoneSystem zones = ZoneSystem.instance;
+            if (!zones) return;
 
             List<KeyValuePair<string, Vector3>> predicted = new List<KeyValuePair<string, Vector3>>();
             Vector2s min = ZoneSystem.GetZone(centre - new Vector3(radius, 0, radius));
@@ -230,7 +230,7 @@ namespace ScoutingBeacons
                 for (int y = min.y; y <= max.y; y++)
                 {
                     Vector2s zoneID = new Vector2s(x, y);
-                    if (zone.IsZoneGenerated(zoneID)) continue; // the engine's numbers stand
+                    if (zones.IsZoneGenerated(zoneID)) continue; // the engine's numbers stand
 
                     predicted.Clear();
                     OrePredictor.Predict(zoneID, Settings.OreMarkers, predicted);
@@ -250,9 +250,9 @@ namespace ScoutingBeacons
 
             int count = pkg.ReadInt();
             // Markers already handled in this reply, so duplicates are skipped.
-            List<KeyValuePair<string, Vector3>> mine = new List<KeyValuePair<string, Vector3>>();
+            List<KeyValuePair<string, Vector3>> handled = new List<KeyValuePair<string, Vector3>>();
             int added = 0;
-            bool recall = false;
+            bool remembered = false;
             for (int i = 0; i < count; i++)
             {
                 string label = pkg.ReadString();
@@ -267,7 +267,7 @@ namespace ScoutingBeacons
                 bool merging = Settings.OreMarkers.ContainsValue(label) || Settings.OreLocations.ContainsValue(label);
                 float merge = merging ? SameOreDistance : 5f;
 
-                if (mine.Exists(m => m.Key == label && Near(m.Value, pos, merge))) continue;
+                if (handled.Exists(m => m.Key == label && Near(m.Value, pos, merge))) continue;
 
                 // A pin given before is not given again, so one the player deleted
                 // stays deleted.
@@ -276,8 +276,8 @@ namespace ScoutingBeacons
                 if (HasPin(map, label, pos, merge))
                 {
                     Remember(label, pos);
-                    mine.Add(new KeyValuePair<string, Vector3>(label, pos));
-                    recall = true;
+                    handled.Add(new KeyValuePair<string, Vector3>(label, pos));
+                    remembered = true;
                     continue;
                 }
 
@@ -286,8 +286,8 @@ namespace ScoutingBeacons
                 bool predicted = PredictedSuffix.Length > 0 && label.EndsWith(PredictedSuffix);
                 string plain = predicted ? label.Substring(0, label.Length - PredictedSuffix.Length) : label;
                 if (predicted && HasPin(map, plain, pos, merge)) continue;
-                if (merging && !predicted && PredictedSuffix.Length > 0) RemovePins(map, (label ?? ""), pos, merge);
-                mine.Add(new KeyValuePair<string, Vector3>(label, pos));
+                if (merging && !predicted && PredictedSuffix.Length > 0) RemovePins(map, label, pos, merge);
+                handled.Add(new KeyValuePair<string, Vector3>(label, pos));
 
                 map.AddPin(pos, merging ? Minimap.PinType.Icon3 : Minimap.PinType.Icon2,
                     label, true, false);
@@ -295,7 +295,7 @@ namespace ScoutingBeacons
                 added++;
             }
 
-            if (added > 0 || recall) SaveGiven();
+            if (added > 0 || remembered) SaveGiven();
             if (added > 0)
             {
                 Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft,
