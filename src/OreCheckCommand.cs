@@ -53,10 +53,10 @@ public class OreCheckCommand : ConsoleCommand
             // The list is cleared per prefab so each lookup starts empty and deposits are not
             // counted twice.
             list.Clear();
-            int act = 0;
-            // The iterative lookup is called until it reports completion, and act carries its
+            int cursor = 0;
+            // The iterative lookup is called until it reports completion, and cursor carries its
             // position between calls.
-            while (!ZDOMan.instance.GetAllZDOsWithPrefabIterative(kv.Key, list, ref act)) { }
+            while (!ZDOMan.instance.GetAllZDOsWithPrefabIterative(kv.Key, list, ref cursor)) { }
             foreach (ZDO zdo in list)
                 // By its zone's centre, as the predictions are, so a counted zone keeps all its deposits.
                 if (Utils.DistanceXZ(ZoneSystem.GetZonePos(ZoneSystem.GetZone(zdo.GetPosition())), player.transform.position) <= radius)

@@ -152,7 +152,7 @@ public static class OrePredictor
                                 float distance = (float)(layer + 1) / veg.m_surroundCheckLayers * veg.m_surroundCheckDistance;
                                 for (int j = 0; j < 6; ++j)
                                 {
-                                    float a = (float)j / 6f * Mathf.PI * 2f;
+                                    float a = j / 6f * Mathf.PI * 2f;
                                     float mask = terrain.VegetationMask(q + new Vector3(Mathf.Sin(a) * distance, 0f, Mathf.Cos(a) * distance));
                                     surround += mask * ((1f - distance) / (veg.m_surroundCheckDistance * 2f));
                                 }
